@@ -1,5 +1,4 @@
-// The host's part: makes the hediff and damage defs that the mod's XML would, pawns with hediffs,
-// ticks them and prints what came of each of the mod's jobs.
+// The host's part: makes the defs that the mod's XML would, pawns with hediffs, ticks them and prints them.
 using LingTheArm;
 using RimWorld;
 using Verse;
@@ -31,6 +30,7 @@ HediffDef hangover = Def("Hangover");
 HediffDef implant = Def("Implant", typeof(Hediff_Implant));
 HediffDef bionicArm = Def("BionicArm", typeof(Hediff_AddedPart));
 HediffDef heal = Def("LingHeal", props: new HediffCompProperties_LingHeal { Disease = true, MissBody = true, Injury = true, extraHediffs = { hangover } });
+HediffDef healDisease = Def("LingHeal", props: new HediffCompProperties_LingHeal { Disease = true, extraHediffs = { hangover } });
 HediffDef onlyOne = Def("LingOnlyOne", props: new HediffCompProperties_LingOnlyOne { extraHediffs = { hangover } });
 HediffDef cure = Def("LingCure", props: new HediffCompProperties_LingCure { CureTick = 60, Bind = true, Cure = true, CureAmount = 2, TendQuality = new FloatRange(0.4f, 0.9f) });
 HediffDef selfBurst = Def("LingTheArmSLF", props: new LingTheArmSLF { damageTick = 2 });
@@ -43,6 +43,7 @@ Pawn With(params HediffDef[] defs)
 }
 
 Run("LingHeal (disease, missing part and injury on):", With(heal, flu, missing, cut, hangover), 2);
+Run("LingHeal (disease on):", With(healDisease, flu, missing, cut, hangover), 2);
 Pawn single = With(onlyOne, implant, bionicArm, hangover, flu);
 Run("LingOnlyOne:", single, 3);
 single.health.AddHediff(onlyOne);
