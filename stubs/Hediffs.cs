@@ -141,17 +141,20 @@ namespace Verse
         }
     }
 
-    public static class Scribe_Values
+    public enum LookMode { Def }
+
+    // Keeps a copy of the list; the defs in it stay the same objects, as the host finds them by name.
+    public static class Scribe_Collections
     {
-        public static void Look<T>(ref T value, string label, T defaultValue = default, bool forceSave = false)
+        public static void Look<T>(ref List<T> list, string label, LookMode lookMode)
         {
             if (Scribe.mode == LoadSaveMode.Saving)
             {
-                Scribe.values[label] = value;
+                Scribe.values[label] = list?.ToList();
             }
             else if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
-                value = Scribe.values.TryGetValue(label, out object saved) ? (T)saved : defaultValue;
+                list = Scribe.values.TryGetValue(label, out object saved) ? (List<T>)saved : null;
             }
         }
     }

@@ -52,7 +52,7 @@ namespace Verse
         public override void CompExposeData()
         {
             base.CompExposeData();
-            Scribe_Values.Look<HediffCompProperties_LingHeal>(ref this.TheProps, "TheProps", null, false);
+            Scribe_Collections.Look<HediffDef>(ref this.TheProps.extraHediffs, "extraHediffs", LookMode.Def);
         }
         public override void CompPostTick(ref float severityAdjustment)
         {
@@ -174,7 +174,7 @@ namespace Verse
         public override void CompExposeData()
         {
             base.CompExposeData();
-            Scribe_Values.Look<HediffCompProperties_LingOnlyOne>(ref this.TheProps, "TheProps", null, false);
+            Scribe_Collections.Look<HediffDef>(ref this.TheProps.extraHediffs, "extraHediffs", LookMode.Def);
         }
         public override void CompPostTick(ref float severityAdjustment)
         {
