@@ -68,7 +68,7 @@ namespace Verse
             Severity -= amount;
             if (Severity <= 0)
             {
-                pawn.health.hediffSet.hediffs.Remove(this);
+                pawn.health.RemoveHediff(this);
             }
         }
     }
@@ -105,6 +105,9 @@ namespace Verse
             hediffSet.hediffs.Add(hediff);
             return hediff;
         }
+
+        // The host also refreshes its health caches here; the stand-in keeps none.
+        public void RemoveHediff(Hediff hediff) => hediffSet.hediffs.Remove(hediff);
     }
 
     public enum LoadSaveMode { Inactive, Saving, LoadingVars }
@@ -124,13 +127,12 @@ namespace Verse
 
         // As on loading a game: a new hediff of the same def joins the pawn, its comps are made and
         // read their values, and CompPostMake does not run.
-        public static Hediff LoadHediff(HediffDef def, Pawn pawn, Dictionary<string, object> saved)
+        public static void LoadHediff(HediffDef def, Pawn pawn, Dictionary<string, object> saved)
         {
             Hediff hediff = Hediff.Make(def, pawn, null);
             values = saved;
             Expose(hediff, LoadSaveMode.LoadingVars);
             pawn.health.hediffSet.hediffs.Add(hediff);
-            return hediff;
         }
 
         private static void Expose(Hediff hediff, LoadSaveMode saveMode)

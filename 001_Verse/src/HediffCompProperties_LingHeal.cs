@@ -89,7 +89,7 @@ namespace Verse
             if (disease != null)
             {
 
-                pawn.health.hediffSet.hediffs.Remove(disease);
+                pawn.health.RemoveHediff(disease);
                 // Returns false after a removal, so the listed extra hediffs are cleared only on a
                 // tick when no matching disease is left.
                 return false;
@@ -102,7 +102,7 @@ namespace Verse
             if (disease != null)
             {
 
-                pawn.health.hediffSet.hediffs.Remove(disease);
+                pawn.health.RemoveHediff(disease);
                 return false;
             }
             return true;
@@ -113,7 +113,7 @@ namespace Verse
             if (disease != null)
             {
 
-                pawn.health.hediffSet.hediffs.Remove(disease);
+                pawn.health.RemoveHediff(disease);
                 return false;
             }
             return true;
@@ -132,7 +132,7 @@ namespace Verse
             {
                 if (extraHediffs.Contains(hediff.def))
                 {
-                    pawn.health.hediffSet.hediffs.Remove(hediff);
+                    pawn.health.RemoveHediff(hediff);
                     break;
                 }
             }
@@ -198,7 +198,7 @@ namespace Verse
             Hediff hediff = pawn.health.hediffSet.hediffs.Find(x => (x is Hediff_Implant && x.TryGetComp<HediffComp_LingOnlyOne>() == null) || (x is Hediff_AddedPart && x.TryGetComp<HediffComp_LingOnlyOne>() == null));
             if (hediff != null)
             {
-                pawn.health.hediffSet.hediffs.Remove(hediff);
+                pawn.health.RemoveHediff(hediff);
                 // False means a part was removed this tick, so the listed extra hediffs wait until
                 // none remain.
                 return false;
@@ -215,7 +215,7 @@ namespace Verse
             {
                 if (extraHediffs.Contains(hediff.def))
                 {
-                    pawn.health.hediffSet.hediffs.Remove(hediff);
+                    pawn.health.RemoveHediff(hediff);
                     break;
                 }
             }
