@@ -55,7 +55,7 @@ namespace LingTheArm
 			tick++;
 			if (tick >= Props.damageTick)
 			{
-				DakeDamage(Pawn);
+				DealDamage(Pawn);
 			}
 			// This runs after the threshold check, so a pawn that stays downed never builds the
 			// count up to damageTick.
@@ -65,15 +65,15 @@ namespace LingTheArm
 			}
 		}
 
-		private void DakeDamage(Pawn pawn)
+		private void DealDamage(Pawn pawn)
 		{
 			if (Rand.Chance(0.01f))
 			{
 				GenExplosion.DoExplosion(pawn.Position, pawn.Map, 2.5f, DamageDefOf.EMP, null, 33, null, null, null, ThingDefOf.FilthBlood, 0.3f, 1, false, null, 0f, 0, 0.3f, true);
-				// If no part is found, b stays null and the flame damage is dealt without a chosen
+				// If no part is found, part stays null and the flame damage is dealt without a chosen
 				// part.
-				pawn.health.hediffSet.GetNotMissingParts().TryRandomElement(out BodyPartRecord b);
-				pawn.TakeDamage(new DamageInfo(DamageDefOf.Flame, 1, -1f, null, b));
+				pawn.health.hediffSet.GetNotMissingParts().TryRandomElement(out BodyPartRecord part);
+				pawn.TakeDamage(new DamageInfo(DamageDefOf.Flame, 1, -1f, null, part));
 			}
 			// The count restarts whether or not the roll hits, so each damageTick window gives
 			// exactly one 1% roll; at 6000 ticks that averages one burst per 600,000 ticks.
