@@ -63,21 +63,21 @@ namespace Verse
             {
                 if (Del_Disease(Pawn))
                 {
-                    ReturnList(Pawn, ExtraHediffs);
+                    RemoveExtra(Pawn, ExtraHediffs);
                 }
             }
             if (this.Props.MissBody)
             {
                 if (Del_MissingPart(Pawn))
                 {
-                    ReturnList(Pawn, ExtraHediffs);
+                    RemoveExtra(Pawn, ExtraHediffs);
                 }
             }
             if (this.Props.Injury)
             {
                 if (Del_Injury(Pawn))
                 {
-                    ReturnList(Pawn, ExtraHediffs);
+                    RemoveExtra(Pawn, ExtraHediffs);
                 }
             }
         }
@@ -98,28 +98,28 @@ namespace Verse
         }
         private bool Del_MissingPart(Pawn pawn)
         {
-            Hediff disease = pawn.health.hediffSet.hediffs.Find(x => x is Hediff_MissingPart);
-            if (disease != null)
+            Hediff hediff = pawn.health.hediffSet.hediffs.Find(x => x is Hediff_MissingPart);
+            if (hediff != null)
             {
 
-                pawn.health.RemoveHediff(disease);
+                pawn.health.RemoveHediff(hediff);
                 return false;
             }
             return true;
         }
         private bool Del_Injury(Pawn pawn)
         {
-            Hediff disease = pawn.health.hediffSet.hediffs.Find(x => x is Hediff_Injury);
-            if (disease != null)
+            Hediff hediff = pawn.health.hediffSet.hediffs.Find(x => x is Hediff_Injury);
+            if (hediff != null)
             {
 
-                pawn.health.RemoveHediff(disease);
+                pawn.health.RemoveHediff(hediff);
                 return false;
             }
             return true;
         }
 
-        private void ReturnList(Pawn pawn, List<HediffDef> extraHediffs)
+        private void RemoveExtra(Pawn pawn, List<HediffDef> extraHediffs)
         {
             // A null list means there is nothing extra to clear.
             if (extraHediffs == null)
@@ -181,7 +181,7 @@ namespace Verse
             base.CompPostTick(ref severityAdjustment);
             if (DelOtherHediff(Pawn))
             {
-                ReturnList(Pawn, ExtraHediffs);
+                RemoveExtra(Pawn, ExtraHediffs);
             }
         }
         private bool DelOtherHediff(Pawn pawn)
@@ -205,7 +205,7 @@ namespace Verse
             }
             return true;
         }
-        private void ReturnList(Pawn pawn, List<HediffDef> extraHediffs)
+        private void RemoveExtra(Pawn pawn, List<HediffDef> extraHediffs)
         {
             if (extraHediffs == null)
             {
