@@ -224,7 +224,6 @@ namespace Verse
 
 
     /////
-    /// 
     public class HediffCompProperties_LingCure : HediffCompProperties
     {
         /// <summary>
@@ -278,7 +277,7 @@ namespace Verse
             {
                 for (int i = 0; i < Pawn.health.hediffSet.hediffs.Count; i++)
                 {
-                    if ((Pawn.health.hediffSet.hediffs[i].TendableNow) && (!Pawn.health.hediffSet.hediffs[i].IsTended()))
+                    if (Pawn.health.hediffSet.hediffs[i].TendableNow && !Pawn.health.hediffSet.hediffs[i].IsTended())
                     {
                         // Tends only the first untended, tendable condition per cycle, with
                         // quality drawn from TendQuality.
